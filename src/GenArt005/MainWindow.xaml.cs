@@ -20,7 +20,7 @@ namespace GenArt005
         {
             using(FileStream fStream = new FileStream(InputFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                BitmapSource image = new JpegBitmapDecoder(fStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default).Frames[0];
+                BitmapSource image = new FormatConvertedBitmap(new JpegBitmapDecoder(fStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default).Frames[0], PixelFormats.Bgr24, null, 0);
                 Width = image.PixelWidth;
                 Height = image.PixelHeight;
                 dpiX = image.DpiX;
@@ -33,9 +33,9 @@ namespace GenArt005
         }
         public void MergeImage(InputImage SilkScreen)
         {
-            for (int y = 0; y < Height; ++y)
+            for (int y = 0; y < Height && y < SilkScreen.Height; ++y)
             {
-                for (int x = 0; x < Width; ++x)
+                for (int x = 0; x < Width && x < SilkScreen.Width; ++x)
                 {
                     SetRed(x, y, Multiply(GetRed(x, y), SilkScreen.GetRed(x, y)));
                     SetGreen(x, y, Multiply(GetGreen(x, y), SilkScreen.GetGreen(x, y)));
