@@ -54,7 +54,7 @@ namespace GenArt005
         private void SetPixel(byte Value, int x, int y,  int RgbDelta = 0) { Pixels[PixelPos(x, y, RgbDelta)] = Value; }
         private int PixelPos(int x, int y, int RgbDelta = 0) { return strideFactor * (y * Width + x) + RgbDelta; }
         
-        private byte Multiply(byte A, byte B) { return (byte)(A * B / 255); }
+        private byte Multiply(byte A, byte B) { return (byte)(A * B / byte.MaxValue); }
 
         public void Save(string OutputFileName)
         {
